@@ -2,9 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Data;
 using System.Windows.Forms;
 namespace MES.InterfaceOpen
 {
+    /// <summary>
+    /// A log that OperateLog writes to.
+    /// </summary>
+    public interface IOperateLog
+    {
+        void WriteLog(string content);
+        void ClearLog(DateTime beginDate, DateTime endDate);
+        void ClearAll();
+    }
+
     /// <summary>
     /// Sends each message to every registered log, in registration order.
     /// </summary>
@@ -120,19 +131,42 @@ namespace MES.InterfaceOpen
         }
     }
 
+    /// <summary>
+    /// Log kept in the tb_Log table of the current user's data set database.
+    /// </summary>
     public class DBLog : IOperateLog
     {
+        string DATE_FORMAT = "yyyy-MM-dd HH:mm:ss";
+
         public void WriteLog(string content)
         {
-
+            // Like ExceptionLog, a failure is swallowed so writing a log entry never throws.
+            try
+            {
+                string account = Loginer.CurrentUser.Account == "" ? "(Not Login)" : Loginer.CurrentUser.Account;
+                SqlCommandBase commandBase = SqlBuilder.BuildSqlCommandBase(
+                    "INSERT INTO tb_Log(LogTime,Content,Account) VALUES(@LogTime,@Content,@Account)");
+                commandBase.AddParam("@LogTime", SqlDbType.VarChar, DateTime.Now.ToString(DATE_FORMAT));
+                commandBase.AddParam("@Content", SqlDbType.NVarChar, content);
+                commandBase.AddParam("@Account", SqlDbType.VarChar, account);
+                DataProvider.Instance.ExecuteNoQuery(Loginer.CurrentUser.DBName, commandBase.SqlCommand);
+            }
+            catch
+            {
+            }
         }
         public void ClearLog(DateTime beginDate, DateTime endDate)
         {
-
+            SqlCommandBase commandBase = SqlBuilder.BuildSqlCommandBase(
+                "DELETE FROM tb_Log WHERE LogTime>=@BeginDate AND LogTime<=@EndDate");
+            commandBase.AddParam("@BeginDate", SqlDbType.VarChar, beginDate.ToString(DATE_FORMAT));
+            commandBase.AddParam("@EndDate", SqlDbType.VarChar, endDate.ToString(DATE_FORMAT));
+            DataProvider.Instance.ExecuteNoQuery(Loginer.CurrentUser.DBName, commandBase.SqlCommand);
         }
         public void ClearAll()
         {
-
+            SqlCommandBase commandBase = SqlBuilder.BuildSqlCommandBase("DELETE FROM tb_Log");
+            DataProvider.Instance.ExecuteNoQuery(Loginer.CurrentUser.DBName, commandBase.SqlCommand);
         }
     }
 }

@@ -1,5 +1,3 @@
-using MES.Core;
-using MES.Model;
 using Newtonsoft.Json;
 using System;
 using System.Data;
