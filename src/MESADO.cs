@@ -180,8 +180,8 @@ namespace MES.InterfaceOpen
         }
 
         /// <summary>
-        /// Returns false with errmsg filled instead of throwing. The result is taken from
-        /// SystemAuthentication.Current rather than directly from the Login call.
+        /// Returns false with errmsg filled instead of throwing. A refused login returns false;
+        /// otherwise the result is taken from SystemAuthentication.Current.
         /// </summary>
         public bool Login(string username, string userpwd, out string errmsg)
         {
@@ -239,6 +239,7 @@ namespace MES.InterfaceOpen
                     errmsg = "Login fail,please check your id and pwd(登录失败，请检查用户名和密码)!";
 
                     ShowInfo("Login:" + errmsg);
+                    return false;
                 }
                 if (SystemAuthentication.Current == null)
                 {
