@@ -35,7 +35,8 @@ namespace MES.InterfaceOpen.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             _server = Process.Start(new ProcessStartInfo("dotnet", "\"" + serverDll + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
-            _server.StandardOutput.ReadLine();
+            if (_server.StandardOutput.ReadLine() == null)
+                throw new InvalidOperationException("The MES server stand-in did not start: " + serverDll);
 
             string ini = Path.Combine(bin, "test-config", "MES.ini");
             Directory.CreateDirectory(Path.GetDirectoryName(ini));
