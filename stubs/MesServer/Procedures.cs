@@ -23,10 +23,7 @@ public class Call(SqliteConnection db, Dictionary<string, object?> input)
         foreach (var p in input.Concat(extra.Select(e => KeyValuePair.Create(e.Name, e.Value))))
             cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
         using var reader = cmd.ExecuteReader();
-        var table = new Table(Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList());
-        while (reader.Read())
-            table.Rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
-        return table;
+        return Table.Read(reader);
     }
 
     /// <summary>The first row as column name to value, or null.</summary>

@@ -218,10 +218,7 @@ public class Session(TcpClient client)
         using var reader = cmd.ExecuteReader();
         if (reader.FieldCount > 0)
         {
-            var table = new Table(Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList());
-            while (reader.Read())
-                table.Rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
-            Rows(table, w, doneToken);
+            Rows(Table.Read(reader), w, doneToken);
         }
         else
             w.Done(doneToken, 0x11, 0xC3, reader.RecordsAffected);
@@ -240,6 +237,15 @@ public class Table(List<string> columns)
 {
     public List<string> Columns { get; } = columns;
     public List<object?[]> Rows { get; } = new();
+
+    /// <summary>The rows of a reader's current result set.</summary>
+    public static Table Read(SqliteDataReader reader)
+    {
+        var table = new Table(Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList());
+        while (reader.Read())
+            table.Rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
+        return table;
+    }
 }
 
 /// <summary>Reads the values of an RPC request.</summary>
