@@ -16,13 +16,13 @@ namespace MES.InterfaceOpen
         /// Holds the same pattern as DEF_DATE_LONG_FORMAT, but they are separate constants, so
         /// changing one leaves the other as it is.
         /// </summary>
-        public const string DEF_LONE_DATE_FORMAT = "yyyy-MM-dd hh:mm:ss";
+        public const string DEF_LONE_DATE_FORMAT = "yyyy-MM-dd HH:mm:ss";
         public const string DEF_YYYYMMDD = "yyyyMMdd";
         /// <summary>
         /// Despite its name, this is identical to DEF_DATE_FORMAT.
         /// </summary>
         public const string DEF_YYYYMMDD_LONG = "yyyy-MM-dd";
-        public const string DEF_DATE_LONG_FORMAT = "yyyy-MM-dd hh:mm:ss";
+        public const string DEF_DATE_LONG_FORMAT = "yyyy-MM-dd HH:mm:ss";
         /// <summary>
         /// This is not zero-padded, so it does not match DEF_DATE_FORMAT. Parse it with a general
         /// parser rather than ParseExact against that format.

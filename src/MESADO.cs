@@ -32,7 +32,8 @@ namespace MES.InterfaceOpen
 
         /// <summary>
         /// Static, and each debug-mode construction adds another window's handler, so every message
-        /// goes to every debug window opened in the process.
+        /// goes to every debug window still open in the process; a window's handler is removed
+        /// when it closes.
         /// </summary>
         public static event ShowMSG showMsg;
         /// <summary>
@@ -70,6 +71,7 @@ namespace MES.InterfaceOpen
             {
                 frmDebugInfo frm = new frmDebugInfo();
                 showMsg += frm.ShowToBox;
+                frm.FormClosed += delegate { showMsg -= frm.ShowToBox; };
                 frm.Show();
             }
             this.ReadLoginInfo();
@@ -93,6 +95,7 @@ namespace MES.InterfaceOpen
             {
                 frmDebugInfo frm = new frmDebugInfo();
                 showMsg += frm.ShowToBox;
+                frm.FormClosed += delegate { showMsg -= frm.ShowToBox; };
                 frm.Show();
             }
 

@@ -82,10 +82,9 @@ namespace MES.InterfaceOpen
             ParaValue = commandBase.SqlCommand.Parameters["@paraValue"].Value.ToString();
             ReturnMessage = commandBase.SqlCommand.Parameters["@ReturnMessage"].Value.ToString();
 
-            // The name list is split only when it holds a comma. A single name with no comma
-            // leaves paraName null rather than a one-element array, so callers must handle null
-            // even on success.
-            if (ParaName.IndexOf(',') >= 0)
+            // The name list is split whenever it is not empty, so a single name gives a
+            // one-element array; an empty list leaves paraName null.
+            if (ParaName.Length > 0)
             {
                 paraName = ParaName.Split(',');
                 for (int i = 0; i < paraName.Length; i++)
@@ -97,10 +96,10 @@ namespace MES.InterfaceOpen
                 }
             }
 
-            // The value list follows the same rule as the names: with no comma, paraValue stays
-            // null. The two arrays are split separately, so their lengths match only if the
-            // procedure keeps them aligned.
-            if (ParaValue.IndexOf(',') >= 0)
+            // The values are split whenever the names are, so a single value is kept even when
+            // it is empty. The two arrays are split separately, so their lengths match only if
+            // the procedure keeps them aligned.
+            if (paraName != null)
             {
                 paraValue = ParaValue.Split(',');
                 for (int i = 0; i < paraValue.Length; i++)

@@ -1,3 +1,4 @@
+using System;
 using MES.InterfaceOpen;
 using Xunit;
 
@@ -5,6 +6,14 @@ namespace MES.InterfaceOpen.Tests
 {
     public class GlobalsTests
     {
+        [Fact]
+        public void LongDateFormatsKeepTheAfternoon()
+        {
+            DateTime afternoon = new DateTime(2026, 12, 14, 15, 4, 5);
+            Assert.Equal("2026-12-14 15:04:05", afternoon.ToString(Globals.DEF_DATE_LONG_FORMAT));
+            Assert.Equal("2026-12-14 15:04:05", afternoon.ToString(Globals.DEF_LONE_DATE_FORMAT));
+        }
+
         [Fact]
         public void RemoveInjectionStripsInOrderThenCuts()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using MES.InterfaceOpen;
@@ -114,6 +115,19 @@ namespace MES.InterfaceOpen.Tests
             Assert.Equal(names.Length, values.Length);
             Assert.False(mes.getinfoSOMO("MO9999", "0", out names, out values, out message));
             Assert.StartsWith("NG", message);
+
+            // an order of one field: the stand-in's temp table hides tb_SO for this case
+            DataProvider.Instance.ExecuteNoQuery(Loginer.CurrentUser.DBName, new SqlCommand("CREATE TEMP TABLE tb_SO(sono TEXT); INSERT INTO tb_SO VALUES('SO1')"));
+            try
+            {
+                Assert.True(mes.getinfoSOMO("SO1", "1", out names, out values, out message), message);
+                Assert.Equal(new[] { "sono" }, names);
+                Assert.Equal(new[] { "SO1" }, values);
+            }
+            finally
+            {
+                DataProvider.Instance.ExecuteNoQuery(Loginer.CurrentUser.DBName, new SqlCommand("DROP TABLE temp.tb_SO"));
+            }
         }
 
         [Fact]
