@@ -19,10 +19,9 @@ namespace MES.InterfaceOpen
         /// Takes row 0 without checks. An empty table throws IndexOutOfRangeException, and a null
         /// table throws NullReferenceException.
         /// </summary>
-        public static DataRow GetDataFirstRow(DataTable tbname)
+        public static DataRow GetDataFirstRow(DataTable table)
         {
-            DataRow ds = tbname.Rows[0];
-            return ds;
+            return table.Rows[0];
         }
     }
 }

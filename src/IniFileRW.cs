@@ -108,11 +108,10 @@ namespace MES.InterfaceOpen
         /// <returns></returns>
         public string IniReadValue(string Section, string Key)
         {
-            int i = 0;
             STRINGBUFFER val;
             // A size of 255 leaves one character of the 256-character buffer for the terminator.
             // With a null default, a missing key reads as an empty string.
-            i = GetPrivateProfileString(Section, Key, null, out val, 255, this._path);
+            GetPrivateProfileString(Section, Key, null, out val, 255, this._path);
             string s = val.szText;
             // Trim also drops any spaces stored around the value in the file.
             return s.Trim();
@@ -135,7 +134,7 @@ namespace MES.InterfaceOpen
             // With no sections or no file the call returns 0, and the empty array is returned.
             if (bytesReturned != 0)
             {
-                string local = Marshal.PtrToStringAuto(pReturnedString, (int)bytesReturned).ToString();
+                string local = Marshal.PtrToStringAuto(pReturnedString, (int)bytesReturned);
                 sections = local.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
             }
             Marshal.FreeCoTaskMem(pReturnedString);

@@ -372,11 +372,10 @@ namespace MES.InterfaceOpen
             {
                 errmsg = "";
 
-                DataTable dt = null;
                 sonos = null;
                 if (CreateMESBLL())
                 {
-                    dt = _bllmes.MES_GetSONO(sotype);
+                    DataTable dt = _bllmes.MES_GetSONO(sotype);
                     // A null table or a missing "sono" column throws here and ends up as false
                     // with the exception message.
                     sonos = dt.AsEnumerable().Select(d => d.Field<string>("sono")).ToArray();
@@ -424,11 +423,10 @@ namespace MES.InterfaceOpen
             {
                 errmsg = "";
 
-                DataTable dt = null;
                 monos = null;
                 if (CreateMESBLL())
                 {
-                    dt = _bllmes.MES_GetMoNO(sotype);
+                    DataTable dt = _bllmes.MES_GetMoNO(sotype);
 
                     // A null table or a missing "mono" column throws here and ends up as false
                     // with the exception message.
@@ -564,7 +562,6 @@ namespace MES.InterfaceOpen
                     return_value = _bllmes.MES_LotCheck(LotSN, out ReturnMessage);
                     if (return_value)
                     {
-                        return_value = false;
                         return_value = _bllmes.MES_LotNodeNext(LotSN, ShiftID, out ReturnMessage);
                     }
                 }
@@ -845,7 +842,6 @@ namespace MES.InterfaceOpen
                     return_value = _bllmes.MES_LotPKCheck(IMEI_M_S_SN, out ReturnMessage);
                     if (return_value)
                     {
-                        return_value = false;
                         return_value = _bllmes.MES_LotPKNodeNext(IMEI_M_S_SN, LotSN, ShiftID, SoftWareVarEvlazo, SoftWareVarCustomer, out ReturnMessage, Remark, unlockcode, ImeiInfo);
                     }
                 }

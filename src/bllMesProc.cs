@@ -13,7 +13,7 @@ namespace MES.InterfaceOpen
     /// </summary>
     class bllMesProc:bllBase
     {
-        private IBridge_MesProc _Bridge = (IBridge_MesProc)null;
+        private IBridge_MesProc _Bridge = null;
 
         public bllMesProc()
         {
@@ -26,7 +26,7 @@ namespace MES.InterfaceOpen
         {
             // Loginer.CurrentUser is read once, at this call. All later calls on this object reuse
             // the same bridge.
-            return (IBridge_MesProc)new dalMesProc(Loginer.CurrentUser);
+            return new dalMesProc(Loginer.CurrentUser);
         }
 
         //获取SO号

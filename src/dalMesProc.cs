@@ -75,8 +75,7 @@ namespace MES.InterfaceOpen
             commandBase.AddParamOut("@paraValue", SqlDbType.VarChar, 1000);
             commandBase.AddParamOut("@ReturnMessage", SqlDbType.VarChar, 500);
 
-            DataTable dt = null;
-            dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "MOSOInfor");
+            DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "MOSOInfor");
 
             ParaName = commandBase.SqlCommand.Parameters["@paraName"].Value.ToString();
             ParaValue = commandBase.SqlCommand.Parameters["@paraValue"].Value.ToString();
@@ -233,8 +232,7 @@ namespace MES.InterfaceOpen
             commandBase.AddParamOut("@SpecialSN", SqlDbType.VarChar, 30);
             commandBase.AddParamOut("@ReturnMessage", SqlDbType.VarChar, 500);
 
-            DataTable dt = null;
-            dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "SNInfor");
+            DataTable dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "SNInfor");
 
             // The names and values are built from the result set's columns, not from the output
             // parameters. With zero rows, every value is "" but the column names are still
@@ -301,8 +299,7 @@ namespace MES.InterfaceOpen
             commandBase.AddParamOut("@SpecialSN", SqlDbType.VarChar, 30);
             commandBase.AddParamOut("@OTPpwd", SqlDbType.VarChar, 30);
 
-            DataTable dt = null;
-            dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "IMEIInfor");
+            DataTable dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "IMEIInfor");
 
             paraName = new string[dt.Columns.Count];
             paraValue = new string[dt.Columns.Count];
@@ -719,10 +716,9 @@ namespace MES.InterfaceOpen
             commandBase.AddParam("@paras", SqlDbType.VarChar, pars);
             commandBase.AddParamOut("@ReturnMessage", SqlDbType.VarChar, 500);
 
-            DataTable dt = null;
             // Whatever table the procedure returns is serialized into JSON. Each type value can
             // return a differently shaped table, and the caller decides what it means from type.
-            dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "data");		
+            DataTable dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "data");		
             ReturnMessage = commandBase.SqlCommand.Parameters["@ReturnMessage"].Value.ToString();
             // ReturnData is filled even when the call fails, so callers should check the return
             // value before trusting the data.
@@ -749,8 +745,7 @@ namespace MES.InterfaceOpen
             commandBase.AddParam("@MONO", SqlDbType.VarChar, MONO);
             commandBase.AddParamOut("@ReturnMessage", SqlDbType.VarChar, 500);
 
-            DataTable dt = null;
-            dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "IMEIPCBSN");
+            DataTable dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "IMEIPCBSN");
             ReturnMessage = commandBase.SqlCommand.Parameters["@ReturnMessage"].Value.ToString();
             ReturnData = JsonConvert.SerializeObject(dt);
             if (ReturnMessage.Substring(0, 2) == "OK")
