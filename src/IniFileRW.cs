@@ -148,7 +148,7 @@ namespace MES.InterfaceOpen
         public string[] IniReadSectionValue(string Section)
         {
             UInt32 MAX_BUFFER = 32767;  
-            string[] sections = {};
+            string[] entries = {};
             IntPtr pReturnedString = Marshal.AllocCoTaskMem((int)MAX_BUFFER * sizeof(char));
             UInt32 bytesReturned = GetPrivateProfileSection(Section, pReturnedString, MAX_BUFFER, this._path);
             // The API returns MAX_BUFFER - 2 when the buffer is too small. That case yields an
@@ -156,10 +156,10 @@ namespace MES.InterfaceOpen
             if (bytesReturned != (MAX_BUFFER - 2) || bytesReturned == 0)//返回空
             {
                 string returnstring = Marshal.PtrToStringAuto(pReturnedString, (int)bytesReturned);
-                sections = returnstring.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                entries = returnstring.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
             }
             Marshal.FreeCoTaskMem(pReturnedString);
-            return sections;
+            return entries;
         }
 
         /// <summary>

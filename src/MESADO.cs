@@ -206,12 +206,12 @@ namespace MES.InterfaceOpen
                 string workstationtype = "normal";
                 string dbname = GetDataSetDBName(workstationtype);
                 //get the local infos
-                string strHotName = Dns.GetHostName();
-                string strAddr = strHotName;
+                string strHostName = Dns.GetHostName();
+                string strAddr = strHostName;
                 string strUserName = Environment.UserName;
                 // Takes whichever address the resolver lists first, which may be IPv6. If there
                 // are none, the exception lands in the generic catch.
-                string strIpAddr = Dns.GetHostAddresses(strHotName).GetValue(0).ToString();
+                string strIpAddr = Dns.GetHostAddresses(strHostName).GetValue(0).ToString();
                 string strPlatFormId = Environment.OSVersion.VersionString;
 
                 LoginUser user = new LoginUser(strPlatFormId,

@@ -52,12 +52,12 @@ namespace MES.InterfaceOpen
             // "[]".
             string sqlCmd = string.Format("SELECT * FROM [{0}] WHERE [{1}]=@KEY", QuoteName(tbname), QuoteName(colName));
 
-            SqlCommandBase sqlCmd2 = SqlBuilder.BuildSqlCommandBase(sqlCmd);
+            SqlCommandBase commandBase = SqlBuilder.BuildSqlCommandBase(sqlCmd);
             // The value is passed as a VarChar parameter, so SQL Server converts it when the
             // column has another type.
-            sqlCmd2.AddParam("@KEY", SqlDbType.VarChar, ColValue);
+            commandBase.AddParam("@KEY", SqlDbType.VarChar, ColValue);
 
-            return DataProvider.Instance.GetTable(Globals.DEF_SYSTEM_DB, sqlCmd2.SqlCommand, tbname);
+            return DataProvider.Instance.GetTable(Globals.DEF_SYSTEM_DB, commandBase.SqlCommand, tbname);
         }
 
         private static string QuoteName(string name)

@@ -27,10 +27,10 @@ namespace MES.InterfaceOpen
         {
             string str = this.txtMsg.Text;
 
-            string pix = " | ";
+            string separator = " | ";
             string dateStr = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
-            string tmp = dateStr + pix + msg +"\r\n";
+            string tmp = dateStr + separator + msg +"\r\n";
            
             // Prepending puts the newest entry on top, but the whole log is rewritten on every
             // call, so each call costs more as the log grows.
