@@ -36,13 +36,13 @@ namespace MES.InterfaceOpen
         #region//Scan Priority
 
         /// <summary>
-        /// This lists sales orders filtered by a fixed status code and the given type. The table is
-        /// returned without further checks.
+        /// This lists confirmed sales orders of the given type. The table is returned without
+        /// further checks.
         /// </summary>
         public DataTable PublicInterface_GetSONO(string sotype)
         {
             SqlCommandBase commandBase = SqlBuilder.BuildSqlProcedure("PublicInterface_GetSONO");
-            commandBase.AddParam("@SoStatus", SqlDbType.VarChar, "120002");
+            commandBase.AddParam("@SoStatus", SqlDbType.VarChar, Globals.MOState_Confirmed);
             commandBase.AddParam("@SoType", SqlDbType.VarChar, sotype);
             DataTable dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "so");
             return dt;
@@ -51,7 +51,7 @@ namespace MES.InterfaceOpen
         public  DataTable PublicInterface_GetMoNO(string sotype)
         {
             SqlCommandBase commandBase = SqlBuilder.BuildSqlProcedure("PublicInterface_GetMoNO");
-            commandBase.AddParam("@MoStatus", SqlDbType.VarChar, "120002");
+            commandBase.AddParam("@MoStatus", SqlDbType.VarChar, Globals.MOState_Confirmed);
             commandBase.AddParam("@MoType", SqlDbType.VarChar, sotype);
             DataTable dt = DataProvider.Instance.GetTable(this.DBName, commandBase.SqlCommand, "mo");
             return dt;
